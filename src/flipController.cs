@@ -380,7 +380,7 @@ public class flipController : MonoBehaviour
             }
             else
             {
-                if (jumpState == "jump" || jumpState == "jumpFull")
+                if ((jumpState == "jump" || jumpState == "jumpFull") && !doFlipAfterJumpFull)
                 {
                     if (!inTwist)
                     {
