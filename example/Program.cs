@@ -28,6 +28,7 @@ public static class exampleHost
         scene.Add(gameObject);
         gameObject.transform.parent = parent;
         gameObject.transform.localPosition = localPosition;
+        gameObject.transform.localRotation = Quaternion.identity;
         return gameObject;
     }
 
