@@ -20,7 +20,7 @@ public class flipController : MonoBehaviour
     [HideInInspector]
     public int currentFlip = 50;
     string jumpState = String.Empty;
-    Vector3 rpevRightStopaVec;
+    Vector3 pinnedFootPoint;
     int currentFlipAfterTwist = 50;
     public Rigidbody[] rigidbodyPartRagdoll = new Rigidbody[11];
     public Transform[] transformPart = new Transform[21];
@@ -299,7 +299,7 @@ public class flipController : MonoBehaviour
                 case 1:
                     if (!isHorizontalbar)
                     {
-                        rpevRightStopaVec = transformPart[9].position;
+                        pinnedFootPoint = transformPart[9].position;
 
                         if (!isHandStay)
                         {
@@ -334,7 +334,7 @@ public class flipController : MonoBehaviour
                     if(isHorizontalbar || dontRotate)
                         flipRecorder.instance.resizeFrames = false;
                     jumpState = "standUpToJump";
-                    rpevRightStopaVec = transformPart[9].position;
+                    pinnedFootPoint = transformPart[9].position;
                     heroAnimator.enabled = true;
                     heroAnimator.SetBool("jump", true);
                     heroAnimator.SetBool("sidDown", false);
@@ -509,24 +509,24 @@ public class flipController : MonoBehaviour
                     // During the crouch, shifts the body by the distance the right foot drifted
                     // from its recorded position, so the foot stays pinned where it stood while
                     // the animation moves the rest of the body.
-                    transformPart[1].position = new Vector3(transformPart[1].position.x - (transformPart[9].position.x - rpevRightStopaVec.x), transformPart[1].position.y - (transformPart[9].position.y - rpevRightStopaVec.y), transformPart[1].position.z);
+                    transformPart[1].position = new Vector3(transformPart[1].position.x - (transformPart[9].position.x - pinnedFootPoint.x), transformPart[1].position.y - (transformPart[9].position.y - pinnedFootPoint.y), transformPart[1].position.z);
                 }
                 break;
             case "standUpToJump":
                 // Keeps the right foot pinned while the stand-up animation plays, since the
                 // physics jump has not started yet.
-                transformPart[1].position = new Vector3(transformPart[1].position.x - (transformPart[9].position.x - rpevRightStopaVec.x), transformPart[1].position.y - (transformPart[9].position.y - rpevRightStopaVec.y), transformPart[1].position.z);
+                transformPart[1].position = new Vector3(transformPart[1].position.x - (transformPart[9].position.x - pinnedFootPoint.x), transformPart[1].position.y - (transformPart[9].position.y - pinnedFootPoint.y), transformPart[1].position.z);
                 break;
             case "success":
                 // After landing, pins whichever foot touched down. The right foot uses part 9 and
                 // the left uses part 5, matching the anchor recorded in successLanding.
                 if (rightFoot)
                 {
-                    transformPart[1].position = new Vector3(transformPart[1].position.x - (transformPart[9].position.x - rpevRightStopaVec.x), transformPart[1].position.y - (transformPart[9].position.y - rpevRightStopaVec.y), transformPart[1].position.z);
+                    transformPart[1].position = new Vector3(transformPart[1].position.x - (transformPart[9].position.x - pinnedFootPoint.x), transformPart[1].position.y - (transformPart[9].position.y - pinnedFootPoint.y), transformPart[1].position.z);
                 }
                 else
                 {
-                    transformPart[1].position = new Vector3(transformPart[1].position.x - (transformPart[5].position.x - rpevRightStopaVec.x), transformPart[1].position.y - (transformPart[5].position.y - rpevRightStopaVec.y), transformPart[1].position.z);
+                    transformPart[1].position = new Vector3(transformPart[1].position.x - (transformPart[5].position.x - pinnedFootPoint.x), transformPart[1].position.y - (transformPart[5].position.y - pinnedFootPoint.y), transformPart[1].position.z);
                 }
                 break;
         }
@@ -544,20 +544,20 @@ public class flipController : MonoBehaviour
             case "prepare":
                 if (timer < 0.65f && !isHandStay)
                 {
-                    transformPart[1].position = new Vector3(transformPart[1].position.x - (transformPart[9].position.x - rpevRightStopaVec.x), transformPart[1].position.y - (transformPart[9].position.y - rpevRightStopaVec.y), transformPart[1].position.z);
+                    transformPart[1].position = new Vector3(transformPart[1].position.x - (transformPart[9].position.x - pinnedFootPoint.x), transformPart[1].position.y - (transformPart[9].position.y - pinnedFootPoint.y), transformPart[1].position.z);
                 }
                 break;
             case "standUpToJump":
-                transformPart[1].position = new Vector3(transformPart[1].position.x - (transformPart[9].position.x - rpevRightStopaVec.x), transformPart[1].position.y - (transformPart[9].position.y - rpevRightStopaVec.y), transformPart[1].position.z);
+                transformPart[1].position = new Vector3(transformPart[1].position.x - (transformPart[9].position.x - pinnedFootPoint.x), transformPart[1].position.y - (transformPart[9].position.y - pinnedFootPoint.y), transformPart[1].position.z);
                 break;
             case "success":
                 if (rightFoot)
                 {
-                    transformPart[1].position = new Vector3(transformPart[1].position.x - (transformPart[9].position.x - rpevRightStopaVec.x), transformPart[1].position.y - (transformPart[9].position.y - rpevRightStopaVec.y), transformPart[1].position.z);
+                    transformPart[1].position = new Vector3(transformPart[1].position.x - (transformPart[9].position.x - pinnedFootPoint.x), transformPart[1].position.y - (transformPart[9].position.y - pinnedFootPoint.y), transformPart[1].position.z);
                 }
                 else
                 {
-                    transformPart[1].position = new Vector3(transformPart[1].position.x - (transformPart[5].position.x - rpevRightStopaVec.x), transformPart[1].position.y - (transformPart[5].position.y - rpevRightStopaVec.y), transformPart[1].position.z);
+                    transformPart[1].position = new Vector3(transformPart[1].position.x - (transformPart[5].position.x - pinnedFootPoint.x), transformPart[1].position.y - (transformPart[5].position.y - pinnedFootPoint.y), transformPart[1].position.z);
                 }
                 break;
         }
@@ -578,7 +578,7 @@ public class flipController : MonoBehaviour
                 {
                     if (!isHandStay)
                     {
-                        transformPart[1].position = new Vector3(transformPart[1].position.x - (transformPart[9].position.x - rpevRightStopaVec.x), transformPart[1].position.y - (transformPart[9].position.y - rpevRightStopaVec.y), transformPart[1].position.z);
+                        transformPart[1].position = new Vector3(transformPart[1].position.x - (transformPart[9].position.x - pinnedFootPoint.x), transformPart[1].position.y - (transformPart[9].position.y - pinnedFootPoint.y), transformPart[1].position.z);
                     }
                     timer += Time.deltaTime;
                 }
@@ -659,11 +659,11 @@ public class flipController : MonoBehaviour
                     // the push starts at the right point in the stand-up animation.
                     if (transformPart[6].localEulerAngles.x < 55)
                     {
-                        transformPart[1].position = new Vector3(transformPart[1].position.x - (transformPart[9].position.x - rpevRightStopaVec.x), transformPart[1].position.y - (transformPart[9].position.y - rpevRightStopaVec.y), transformPart[1].position.z);
+                        transformPart[1].position = new Vector3(transformPart[1].position.x - (transformPart[9].position.x - pinnedFootPoint.x), transformPart[1].position.y - (transformPart[9].position.y - pinnedFootPoint.y), transformPart[1].position.z);
                     }
                     else
                     {
-                        transformPart[1].position = new Vector3(transformPart[1].position.x - (transformPart[9].position.x - rpevRightStopaVec.x), transformPart[1].position.y - (transformPart[9].position.y - rpevRightStopaVec.y), transformPart[1].position.z);
+                        transformPart[1].position = new Vector3(transformPart[1].position.x - (transformPart[9].position.x - pinnedFootPoint.x), transformPart[1].position.y - (transformPart[9].position.y - pinnedFootPoint.y), transformPart[1].position.z);
                         jumpState = "jump";
                         // Landing colliders become solid 0.3 s after take-off (see setJumpFull),
                         // so the feet do not register a landing on the start platform.
@@ -676,7 +676,7 @@ public class flipController : MonoBehaviour
                 }
                 else
                 {
-                    transformPart[1].position = new Vector3(transformPart[1].position.x - (transformPart[9].position.x - rpevRightStopaVec.x), transformPart[1].position.y - (transformPart[9].position.y - rpevRightStopaVec.y), transformPart[1].position.z);
+                    transformPart[1].position = new Vector3(transformPart[1].position.x - (transformPart[9].position.x - pinnedFootPoint.x), transformPart[1].position.y - (transformPart[9].position.y - pinnedFootPoint.y), transformPart[1].position.z);
                     jumpState = "jump";
                     Invoke("setJumpFull", 0.3f);
                     addForce();
@@ -689,11 +689,11 @@ public class flipController : MonoBehaviour
                 transformPart[1].rotation = Quaternion.Lerp(transformPart[1].rotation, basicQuartion, 2 * Time.deltaTime);
                 if (rightFoot)
                 {
-                    transformPart[1].position = new Vector3(transformPart[1].position.x - (transformPart[9].position.x - rpevRightStopaVec.x), transformPart[1].position.y - (transformPart[9].position.y - rpevRightStopaVec.y), transformPart[1].position.z);
+                    transformPart[1].position = new Vector3(transformPart[1].position.x - (transformPart[9].position.x - pinnedFootPoint.x), transformPart[1].position.y - (transformPart[9].position.y - pinnedFootPoint.y), transformPart[1].position.z);
                 }
                 else
                 {
-                    transformPart[1].position = new Vector3(transformPart[1].position.x - (transformPart[5].position.x - rpevRightStopaVec.x), transformPart[1].position.y - (transformPart[5].position.y - rpevRightStopaVec.y), transformPart[1].position.z);
+                    transformPart[1].position = new Vector3(transformPart[1].position.x - (transformPart[5].position.x - pinnedFootPoint.x), transformPart[1].position.y - (transformPart[5].position.y - pinnedFootPoint.y), transformPart[1].position.z);
                 }
                 timer += Time.deltaTime;
                 break;
@@ -946,14 +946,14 @@ public class flipController : MonoBehaviour
                                 {
                                     // The landing foot is snapped 0.02 above the ground height and
                                     // becomes the new pin point for the "success" state.
-                                    rpevRightStopaVec = new Vector3(transformPart[9].position.x, targetOnGandY + 0.02f, transformPart[9].position.z);
-                                    transformPart[1].position = new Vector3(transformPart[1].position.x - (transformPart[9].position.x - rpevRightStopaVec.x), transformPart[1].position.y - (transformPart[9].position.y - rpevRightStopaVec.y), transformPart[1].position.z);
+                                    pinnedFootPoint = new Vector3(transformPart[9].position.x, targetOnGandY + 0.02f, transformPart[9].position.z);
+                                    transformPart[1].position = new Vector3(transformPart[1].position.x - (transformPart[9].position.x - pinnedFootPoint.x), transformPart[1].position.y - (transformPart[9].position.y - pinnedFootPoint.y), transformPart[1].position.z);
                                     landingPoint = transformPart[8].position;
                                 }
                                 else
                                 {
-                                    rpevRightStopaVec = new Vector3(transformPart[5].position.x, targetOnGandY + 0.02f, transformPart[5].position.z);
-                                    transformPart[1].position = new Vector3(transformPart[1].position.x - (transformPart[5].position.x - rpevRightStopaVec.x), transformPart[1].position.y - (transformPart[5].position.y - rpevRightStopaVec.y), transformPart[1].position.z);
+                                    pinnedFootPoint = new Vector3(transformPart[5].position.x, targetOnGandY + 0.02f, transformPart[5].position.z);
+                                    transformPart[1].position = new Vector3(transformPart[1].position.x - (transformPart[5].position.x - pinnedFootPoint.x), transformPart[1].position.y - (transformPart[5].position.y - pinnedFootPoint.y), transformPart[1].position.z);
                                     landingPoint = transformPart[4].position;
                                 }
                                 resetJump();
@@ -962,10 +962,10 @@ public class flipController : MonoBehaviour
                                     if (landingEffect)
                                     {
                                         landingEffect.Clear();
-                                        landingEffect.transform.position = rpevRightStopaVec;
+                                        landingEffect.transform.position = pinnedFootPoint;
                                         landingEffect.Play();
 
-                                        flipRecorder.instance.recordSmokeEffect(rpevRightStopaVec);
+                                        flipRecorder.instance.recordSmokeEffect(pinnedFootPoint);
                                     }
                                     // A hand-stand start counts one extra pass at take-off, so it
                                     // is removed here.
@@ -975,7 +975,7 @@ public class flipController : MonoBehaviour
                                     }
                                     // Reports flip count and the horizontal and vertical distance
                                     // from the start point to the landing foot.
-                                    levelManager.currentLevelManager.heroLanding(rpevRightStopaVec, landingPoint, flipCount, Mathf.Abs(rotatePoint.x - transformPart[9].position.x), Mathf.Abs(rotatePoint.y - targetOnGandY));
+                                    levelManager.currentLevelManager.heroLanding(pinnedFootPoint, landingPoint, flipCount, Mathf.Abs(rotatePoint.x - transformPart[9].position.x), Mathf.Abs(rotatePoint.y - targetOnGandY));
                                 }
                                 else
                                 {
