@@ -886,31 +886,31 @@ public class flipController : MonoBehaviour
             {
                 if (jumpState != "fall")
                 {
-                    Vector3 dragonFoot;
-                    Vector3 sideFoot;
+                    Vector3 toePoint;
+                    Vector3 heelPoint;
                     if (nameFoot == "rightFoot")
                     {
                         rightFoot = true;
-                        dragonFoot = transformPart[8].TransformPoint(new Vector3(0, -0.3f, 0));
-                        sideFoot = transformPart[8].TransformPoint(new Vector3(0, 0.1f, 0));
+                        toePoint = transformPart[8].TransformPoint(new Vector3(0, -0.3f, 0));
+                        heelPoint = transformPart[8].TransformPoint(new Vector3(0, 0.1f, 0));
                     }
                     else
                     {
-                        dragonFoot = transformPart[4].TransformPoint(new Vector3(0, 0.3f, 0));
-                        sideFoot = transformPart[4].TransformPoint(new Vector3(0, -0.1f, 0));
+                        toePoint = transformPart[4].TransformPoint(new Vector3(0, 0.3f, 0));
+                        heelPoint = transformPart[4].TransformPoint(new Vector3(0, -0.1f, 0));
                     }
 
                     // dYAll is the height difference between two points on the foot. A small value
                     // means the foot is flat. For example, heel 0.05 and toe 0.30 give 0.25, which
                     // is under 0.28 and accepted.
                     float dYAll = 0;
-                    if (dragonFoot.y > sideFoot.y)
+                    if (toePoint.y > heelPoint.y)
                     {
-                        dYAll = Mathf.Abs(dragonFoot.y) - Mathf.Abs(sideFoot.y);
+                        dYAll = Mathf.Abs(toePoint.y) - Mathf.Abs(heelPoint.y);
                     }
                     else
                     {
-                        dYAll = Mathf.Abs(sideFoot.y) - Mathf.Abs(dragonFoot.y);
+                        dYAll = Mathf.Abs(heelPoint.y) - Mathf.Abs(toePoint.y);
                     }
                     float flipIndex = 0.28f;
                     float zIndex = 130;
