@@ -912,27 +912,27 @@ public class flipController : MonoBehaviour
                     {
                         dYAll = Mathf.Abs(heelPoint.y) - Mathf.Abs(toePoint.y);
                     }
-                    float flipIndex = 0.28f;
-                    float zIndex = 130;
+                    float flatFootLimit = 0.28f;
+                    float minBodyAngle = 130;
                     // Flips 4 and 5 accept a body angle down to 110 degrees. Others need more than
                     // 130. All need less than 215.
                     switch (currentFlip)
                     {
                         case 0:
-                            flipIndex = 0.28f;
+                            flatFootLimit = 0.28f;
                             break;
                         case 4:
-                            zIndex = 110;
+                            minBodyAngle = 110;
                             break;
                         case 5:
-                            zIndex = 110;
+                            minBodyAngle = 110;
                             break;
                     }
-                    if (dYAll < flipIndex)
+                    if (dYAll < flatFootLimit)
                     {
                         if (transformPart[1].eulerAngles.z < 215)
                         {
-                            if (transformPart[1].eulerAngles.z > zIndex)
+                            if (transformPart[1].eulerAngles.z > minBodyAngle)
                             {
                                 currentFlip = 50;
                                 levelManager.currentLevelManager.flipButtonsOff();
