@@ -78,7 +78,7 @@ public class flipController : MonoBehaviour
         prepareRotateSpeed = 1;
         // The ragdoll root is detached from the hero so it is not moved with the animated body
         // before ragdollOn positions it.
-        this.transformPartRagdoll[0].parent = null;
+        transformPartRagdoll[0].parent = null;
         bloodEffect = GameObject.Find("bloodEffect").GetComponent<ParticleSystem>();
         landingEffect = GameObject.Find("landingEffect").GetComponent<ParticleSystem>();
         rigidbodyTaz.maxAngularVelocity = 10;
@@ -481,7 +481,7 @@ public class flipController : MonoBehaviour
                     if (currentFlip != 5)
                     {
                         inTwist = false;
-                        transformPart[1].transform.Rotate(new Vector3(0, 1, 0), mulSpeed);
+                        transformPart[1].Rotate(new Vector3(0, 1, 0), mulSpeed);
                         if (currentFlipAfterTwist == 50)
                         {
                             setFlipState(true, currentFlip);
@@ -497,7 +497,7 @@ public class flipController : MonoBehaviour
                     currentTwistAngle += mulSpeed;
                 }
                 if (inTwist)
-                    transformPart[1].transform.Rotate(new Vector3(0, 1, 0), mulSpeed);
+                    transformPart[1].Rotate(new Vector3(0, 1, 0), mulSpeed);
             }
         }
         if (jumpState == String.Empty) return;
@@ -797,7 +797,7 @@ public class flipController : MonoBehaviour
         // Starts a flip pressed before take-off.
         if (doFlipAfterJumpFull)
         {
-            base.Invoke("invokeFlipAfter", 0.2f);
+            Invoke("invokeFlipAfter", 0.2f);
         }
         levelManager.currentLevelManager.jumpButtonOff();
     }
